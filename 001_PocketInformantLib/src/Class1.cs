@@ -1,0 +1,9 @@
+using System.Resources;
+using System.Web;
+
+namespace PocketInformantLib
+{
+    public class Class1
+    {
+    }
+}

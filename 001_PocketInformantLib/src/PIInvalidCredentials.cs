@@ -1,0 +1,11 @@
+using System;
+
+namespace PocketInformantLib
+{
+	public class PIInvalidCredentials:Exception
+	{
+		public PIInvalidCredentials (string message):base (message)
+		{
+		}
+	}
+}

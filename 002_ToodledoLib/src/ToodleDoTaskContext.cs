@@ -1,0 +1,11 @@
+using System.Xml.Serialization;
+
+namespace ToodledoLib
+{
+    [XmlRoot("context")]
+    public class ToodleDoTaskContext : ToodleDoEntity
+    {
+        [XmlElement]
+        public string name;
+    }
+}

@@ -1,0 +1,14 @@
+using System.Xml.Serialization;
+
+namespace ToodledoLib
+{
+    [XmlRoot("location")]
+    public class ToodleDoTaskLocation : ToodleDoEntity
+    {
+        [XmlElement]
+        public string name;
+
+        [XmlElement]
+        public string description;
+    }
+}

@@ -108,6 +108,7 @@ namespace PocketInformantLib {
 
 		public PIService() {
 			_context = new PISessionContext();
+			_context.Cache = new PIObjectCache();
 		}
 
 		~PIService(){

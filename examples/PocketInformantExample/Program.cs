@@ -17,8 +17,7 @@ namespace PocketInformantExample
 			var service = new PIService(context);
 			service.UseSSL = false;
 			service.Proxy = new WebProxy("http://127.0.0.1:" + args[0]);
-			service.CachePath = Path.Combine(Path.GetTempPath(), "PocketInformantExample") + Path.DirectorySeparatorChar;
-			Directory.CreateDirectory(service.CachePath);
+			service.CachePath = Directory.CreateTempSubdirectory("PocketInformantExample").FullName + Path.DirectorySeparatorChar;
 
 			try {
 				PIUser user = service.Authenticate();

@@ -112,7 +112,11 @@ namespace PocketInformantLib {
 		}
 
 		~PIService(){
-			SessionEnd();
+			try {
+				SessionEnd();
+			} catch (Exception) {
+				// the finalizer thread can't report a failure, so the session is left to expire on the server
+			}
 		}
 
 		
@@ -215,6 +219,7 @@ namespace PocketInformantLib {
 
 		public void RefereshCache(bool notes, bool tasks, bool events) {
             // Always grab the latest session
+            SessionEnd();
             PISession currentSession = _context.Session;
             if (currentSession == null)
                 currentSession = SessionStart();
@@ -852,6 +857,7 @@ namespace PocketInformantLib {
 					throw new NullReferenceException();
 				}
 				if (objHttpWebResponse.StatusCode != HttpStatusCode.OK) {
+					objHttpWebResponse.Close();
 					throw new Exception(objHttpWebResponse.StatusDescription);
 				}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Xml;
 using PocketInformantLib;
@@ -70,6 +71,22 @@ public class PIServiceTests : IDisposable
 		service.Insert(new PITask { title = "a" });
 		Assert.NotEqual("gone", service.Context.Session.sessionID);
 		Assert.Equal(new[] { "a" }, Titles(service.Get<PITask>(false)));
+
+		// a service dropped with its session open after the server has gone: its finalizer does not end the process
+		var gone = new OnlineServer(0);
+		gone.AddUser("me@example.org", "secret");
+		gone.Start();
+		Abandon(gone);
+		gone.Stop();
+		GC.Collect();
+		GC.WaitForPendingFinalizers();
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	static void Abandon(OnlineServer server)
+	{
+		var context = new PISessionContext { Credentials = new NetworkCredential("me@example.org", "secret") };
+		new PIService(context) { UseSSL = false, Proxy = new WebProxy("http://127.0.0.1:" + server.Port) }.SessionStart();
 	}
 
 	[Fact]
@@ -125,7 +142,7 @@ public class PIServiceTests : IDisposable
 		Assert.Equal(new[] { "gone", "kept" }, Titles(first.Get<PITask>(true)));
 		Assert.Equal(new[] { "note" }, Titles(first.Get<PINote>(true)));
 
-		first.SessionEnd();
+		// first's session is still open: the next refresh still sees the changes made since it started
 		kept.title = "changed";
 		second.Update(kept);
 		second.Delete(gone);

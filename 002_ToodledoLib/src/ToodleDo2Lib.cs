@@ -264,6 +264,7 @@ namespace ToodledoLib
                 return;
             }
             this.duedate = ((long)ToodleDoService.ConvertToUnixTimestamp(date.Date)).ToString();
+            this.duetime = "0";
         }
         [JsonIgnore]
         [XmlIgnore]
@@ -282,7 +283,8 @@ namespace ToodledoLib
             {
                 if (value.Year == 4501)
                 {
-                    this.duedate = null;
+                    this.duedate = "0";
+                    this.duetime = "0";
                     return;
                 }
                 this.duedate = ((long)ToodleDoService.ConvertToUnixTimestamp(value.Date)).ToString();

@@ -32,6 +32,9 @@ public class ToodledoTests
 
         task.DueDate = Dec18.AddHours(30);
         Assert.Equal(("1766102400", "1766124000"), (task.duedate, task.duetime));
+        task.DueDate = new DateTime(4501, 1, 1);
+        Assert.Equal(("0", "0"), (task.duedate, task.duetime));
+        task.DueDate = Dec18.AddHours(30);
         task.SetDueDate(Dec18.AddHours(9));
         Assert.Equal("1766016000", task.duedate);
         task.SetDueDate(new DateTime(4501, 1, 1));

@@ -181,7 +181,7 @@ namespace PocketInformantLib {
 		
 		public void SessionEnd(){
 			if (_context.Session != null){
-				string urlParams = string.Format("sessionID={0}", _context.Session.sessionID, "gSyncit");
+				string urlParams = string.Format("sessionID={0}", _context.Session.sessionID);
                 XmlDocument xmlResponse = SendRequestJson(string.Format("{0}://{1}/session/end?{2}", (_useSSL ? "https" : "http"), _host, urlParams));
 
 				if (IsError(xmlResponse) && GetErrorCode(xmlResponse) != 32){ // 32 == session invalid or expired
@@ -283,7 +283,6 @@ namespace PocketInformantLib {
 			if (!_context.Cache.CacheExists<T>())
 				modAfter = DateTime.MinValue;
 			
-			var cache = _context.Cache.CacheRead<T>();
 			string[] deletedIds = GetDeletedObjects<T>(deleteAfter).ids;
 			_context.Cache.CacheRemove<T>(deletedIds);
 
@@ -560,7 +559,7 @@ namespace PocketInformantLib {
 
 		// we have to retrive and delete objects one type at a time because generics is NOT overloading
 		private List<T> GetObjects<T>(DateTime modAfter){
-			System.Xml.Serialization.XmlRootAttribute root = (XmlRootAttribute)Attribute.GetCustomAttribute(typeof(T), typeof(XmlRootAttribute));
+			XmlRootAttribute root = (XmlRootAttribute)Attribute.GetCustomAttribute(typeof(T), typeof(XmlRootAttribute));
 			string rootElement = root.ElementName;
 			
 			int bucketSize = 100; // max number of records to grab per request
@@ -603,7 +602,7 @@ namespace PocketInformantLib {
 			return allObjects;
 		}
 		private PIResponse GetDeletedObjects<T>(DateTime modAfter){
-			System.Xml.Serialization.XmlRootAttribute root = (XmlRootAttribute)Attribute.GetCustomAttribute(typeof(T), typeof(XmlRootAttribute));
+			XmlRootAttribute root = (XmlRootAttribute)Attribute.GetCustomAttribute(typeof(T), typeof(XmlRootAttribute));
 			string rootElement = root.ElementName;
 			XmlDocument xmlResponse = null;
 			
@@ -691,7 +690,6 @@ namespace PocketInformantLib {
 				try {
 					SessionStart();
 					string urlParams = string.Format("sessionID={0}&deviceID={1}", _context.Session.sessionID, _deviceId);
-					List<string> ids = new List<string>();
 					foreach (T entry in objs){
 						if (! String.IsNullOrEmpty((entry as PIEntity).uid)){
 							urlParams += "&id=" + (entry as PIEntity).uid;
@@ -716,8 +714,7 @@ namespace PocketInformantLib {
 		private T ParseObject<T>(XmlDocument xmlDocument, string rootElement) {
 			XmlSerializer serializer = new XmlSerializer(typeof(T));
 			XmlNodeReader nodeReader = new XmlNodeReader(xmlDocument.DocumentElement);
-			XmlSerializer userSerializer = new XmlSerializer(typeof(T));
-			return (T)userSerializer.Deserialize(nodeReader);
+			return (T)serializer.Deserialize(nodeReader);
 		}
 
 		private List<T> ParseObjects<T>(XmlDocument xmlDocument, string rootElement) {
@@ -725,11 +722,9 @@ namespace PocketInformantLib {
 
 			var rawObjects = new SortedList<string, T>();
 			foreach (XmlElement element in nodes){
-				PIContext user = new PIContext();
 				XmlSerializer serializer = new XmlSerializer(typeof(T));
 				XmlNodeReader nodeReader = new XmlNodeReader(element);
-				XmlSerializer userSerializer = new XmlSerializer(typeof(T));
-				T entry = (T)userSerializer.Deserialize(nodeReader);
+				T entry = (T)serializer.Deserialize(nodeReader);
 				if (!rawObjects.ContainsKey((entry as PIEntity).uid )){
 					rawObjects.Add((entry as PIEntity).uid, entry);
 				}

@@ -42,7 +42,7 @@ namespace PocketInformantLib
 				}
 			}
 			
-			CacheWrite<T> (new List<T> (cacheObjects.Values.ToArray ()));
+			CacheWrite<T> (new List<T> (cacheObjects.Values));
 		}
 
 		public void CacheRemove<T> (string[] piDeletedObjects)
@@ -57,7 +57,7 @@ namespace PocketInformantLib
 				}
 			}
 			
-			CacheWrite<T> (new List<T> (cachedObjects.Values.ToArray ()));
+			CacheWrite<T> (new List<T> (cachedObjects.Values));
 		}
 		
 		public Dictionary<string, T> CacheRead<T> ()
@@ -84,13 +84,13 @@ namespace PocketInformantLib
 
 				using (var cryptoStream = new CryptoStream(s, des.CreateDecryptor(), CryptoStreamMode.Read))
 				{
-					XmlTextReader writer = new XmlTextReader(cryptoStream);
-					writer.XmlResolver = null;
+					XmlTextReader reader = new XmlTextReader(cryptoStream);
+					reader.XmlResolver = null;
 					XmlSerializer xs = new XmlSerializer (typeof(List<T>));
 					List<T> entries = null;
 					try
 					{
-						entries = (List<T>)xs.Deserialize (writer);
+						entries = (List<T>)xs.Deserialize (reader);
 					}
 					catch (InvalidOperationException)
 					{

@@ -44,7 +44,7 @@ namespace ToodledoLib
             {
                 foreach (var t in piChangedObjects)
                 {
-                    if ((loDictionary.ContainsKey(((ToodleDoEntity)(object)t).id)))
+                    if (loDictionary.ContainsKey(((ToodleDoEntity)(object)t).id))
                     {
                         loDictionary[((ToodleDoEntity)(object)t).id] = t;
                     }
@@ -54,7 +54,7 @@ namespace ToodledoLib
                     }
                 }
             }
-            CacheWrite<T>(new List<T>(loDictionary.Values.Select(p=>p)));
+            CacheWrite<T>(new List<T>(loDictionary.Values));
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace ToodledoLib
                     loDictionary.Remove(s); 
                 }
             }
-            CacheWrite<T>(new List<T>(loDictionary.Values.Select(p=>p)));
+            CacheWrite<T>(new List<T>(loDictionary.Values));
         }
 
         /// <summary>
@@ -86,36 +86,36 @@ namespace ToodledoLib
             string loPath = GetObjectCachePath<T>();
             if (File.Exists(loPath))
             {
-                using (Stream loStriem = System.IO.File.Open(loPath, System.IO.FileMode.Open))
+                using (Stream loStream = System.IO.File.Open(loPath, System.IO.FileMode.Open))
                 {
                     // create the triple des provider
                     TripleDESCryptoServiceProvider loTripleDESCryptoServiceProvider = new TripleDESCryptoServiceProvider();
                     loTripleDESCryptoServiceProvider.Key = Encoding.UTF8.GetBytes("CACHE_KEY_PLACEHOLDER_24");
                     loTripleDESCryptoServiceProvider.IV = Encoding.UTF8.GetBytes("IV_PLACE");
                     loTripleDESCryptoServiceProvider.Padding = PaddingMode.PKCS7;
-                    using (CryptoStream loCryptoStream = new CryptoStream(loStriem, loTripleDESCryptoServiceProvider.CreateDecryptor(), CryptoStreamMode.Read))
+                    using (CryptoStream loCryptoStream = new CryptoStream(loStream, loTripleDESCryptoServiceProvider.CreateDecryptor(), CryptoStreamMode.Read))
                     {
                         XmlTextReader xtr;
                         xtr = new XmlTextReader(loCryptoStream);
                         xtr.XmlResolver = null;
 
                         var xs = new XmlSerializer(typeof(List<T>));
-                        List<T> ltask = null;
+                        List<T> loEntries = null;
                         try
                         {
-                            ltask = (List<T>)xs.Deserialize(xtr);
+                            loEntries = (List<T>)xs.Deserialize(xtr);
                         }
                         catch (InvalidOperationException)
                         {
                             // File is corrupted, start with an empty cache
                         }
-                        if (ltask != null)
+                        if (loEntries != null)
                         {
-                            foreach (var t in ltask)
+                            foreach (var t in loEntries)
                             {
                                 if (!loToodleDos.ContainsKey(((ToodleDoEntity)(object)t).id))
                                 {
-                                    loToodleDos.Add((((ToodleDoEntity)(object)t).id), t);
+                                    loToodleDos.Add(((ToodleDoEntity)(object)t).id, t);
                                 }
                             }
                         }
@@ -137,14 +137,14 @@ namespace ToodledoLib
             {
                 File.Delete(loPath);
             }
-            using (Stream loStriem = System.IO.File.Open(loPath, FileMode.OpenOrCreate))
+            using (Stream loStream = System.IO.File.Open(loPath, FileMode.OpenOrCreate))
             {
                 // create the triple des provider
                 TripleDESCryptoServiceProvider loTripleDESCryptoServiceProvider = new TripleDESCryptoServiceProvider();
                 loTripleDESCryptoServiceProvider.Key = Encoding.UTF8.GetBytes("CACHE_KEY_PLACEHOLDER_24");
                 loTripleDESCryptoServiceProvider.IV = Encoding.UTF8.GetBytes("IV_PLACE");
                 loTripleDESCryptoServiceProvider.Padding = PaddingMode.PKCS7;
-                using (CryptoStream cs = new CryptoStream(loStriem, loTripleDESCryptoServiceProvider.CreateEncryptor(), CryptoStreamMode.Write))
+                using (CryptoStream cs = new CryptoStream(loStream, loTripleDESCryptoServiceProvider.CreateEncryptor(), CryptoStreamMode.Write))
                 {
                     XmlWriter xtw;
                     xtw = new XmlTextWriter(cs, Encoding.Unicode);

@@ -721,8 +721,8 @@ namespace PocketInformantLib {
 			XmlNodeList nodes = xmlDocument.SelectNodes("//" + rootElement);
 
 			var rawObjects = new SortedList<string, T>();
+			XmlSerializer serializer = new XmlSerializer(typeof(T));
 			foreach (XmlElement element in nodes){
-				XmlSerializer serializer = new XmlSerializer(typeof(T));
 				XmlNodeReader nodeReader = new XmlNodeReader(element);
 				T entry = (T)serializer.Deserialize(nodeReader);
 				if (!rawObjects.ContainsKey((entry as PIEntity).uid )){

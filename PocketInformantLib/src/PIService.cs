@@ -220,9 +220,7 @@ namespace PocketInformantLib {
 		public void RefereshCache(bool notes, bool tasks, bool events) {
             // Always grab the latest session
             SessionEnd();
-            PISession currentSession = _context.Session;
-            if (currentSession == null)
-                currentSession = SessionStart();
+            PISession currentSession = SessionStart();
 
 			var previousSessions = _context.Cache.CacheRead<PISession>();
 			if (previousSessions.Count == 0) {
